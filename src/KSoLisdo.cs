@@ -18,7 +18,7 @@ namespace KSoLisdoBD
     {
         /// <summary>
         /// Replaced as a whole by Set_Appserver, both on first setup and on every reconnect from
-        /// InicializaServer.
+        /// InicializaServer; the previous channel is aborted.
         /// </summary>
         private ServiceReference.IKSoLisdoWCF com;
         /// <summary>
@@ -49,8 +49,9 @@ namespace KSoLisdoBD
 
 
         /// <summary>
-        /// On CommunicationException or TimeoutException it reconnects, logs in again and repeats
-        /// the call once. A second failure escapes uncaught as a raw WCF exception.
+        /// On CommunicationException it reconnects, logs in again and repeats the call once. A second
+        /// failure escapes uncaught as a raw WCF exception. On TimeoutException it reconnects and logs
+        /// in again but does not repeat the call, since the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -83,16 +84,10 @@ namespace KSoLisdoBD
                 }
                 return resultAS_ApplyUpdates;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object resultAS_ApplyUpdates =
-                    this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultAS_ApplyUpdates == null)
-                {
-                    return DBNull.Value;
-                }
-                return resultAS_ApplyUpdates;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -542,8 +537,9 @@ namespace KSoLisdoBD
         }
 
         /// <summary>
-        /// On CommunicationException or TimeoutException it reconnects, logs in again and runs the
-        /// SQL once more. The statement may then run twice if the first attempt reached the server.
+        /// On CommunicationException it reconnects, logs in again and runs the SQL once more. On
+        /// TimeoutException it reconnects and logs in again but does not run the SQL once more, since
+        /// the first attempt may already have reached the server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -574,17 +570,10 @@ namespace KSoLisdoBD
 
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] pTmpINPUT = (object[])pDataIN;
-                object[] pDataOUT2;
-
-                int result = this.com.EjecutarSQL(pTmpINPUT, out pDataOUT2, out pStError);
-
-                pDataOUT = pDataOUT2;
-
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -624,6 +613,10 @@ namespace KSoLisdoBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKSoLisdoWCF>(valueA, valueB).Channel;
         }
 

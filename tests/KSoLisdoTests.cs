@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KSoLisdoBD.Tests
@@ -72,6 +74,38 @@ namespace KSoLisdoBD.Tests
             Assert.Equal("1|uno\n2|dos", kso.AS_GetRecords("T", -1, out recsOut, 0, "", ref parametros, ref owner));
             COMException ex = Assert.Throws<COMException>(() => otro.AS_DataRequest("T", DBNull.Value));
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+        }
+
+        /// <summary>
+        /// The session's next call gives up waiting after a second; the server still runs it to the end.
+        /// </summary>
+        private static void Acortar(KSoLisdo kso)
+        {
+            object com = typeof(KSoLisdo).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kso);
+            ((IContextChannel)com).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
+        [Fact]
+        public void TiempoAgotado_EjecutarSQLYAS_ApplyUpdatesReconectanSinEnviarDeNuevo()
+        {
+            KSoLisdo kso = Cliente.Conectar("tiempo");
+            Cliente.Sql(kso, "CREATE TABLE N (X)");
+            Cliente.Sql(kso, "INSERT INTO N WITH RECURSIVE C(X) AS (SELECT 1 UNION ALL SELECT X + 1 FROM C WHERE X < 700) SELECT X FROM C");
+            Cliente.Sql(kso, "CREATE TABLE T (A)");
+            Cliente.Sql(kso, "CREATE TRIGGER LENTO AFTER INSERT ON T BEGIN SELECT COUNT(*) FROM N A, N B, N C; END");
+            object datos;
+            string error;
+            Acortar(kso);
+            Assert.Throws<COMException>(() => kso.EjecutarSQL(new object[] { "INSERT INTO T VALUES (1)" }, out datos, out error));
+            int errores;
+            object owner = null;
+            Acortar(kso);
+            Assert.Throws<COMException>(() => kso.AS_ApplyUpdates("T", "2", 0, out errores, ref owner));
+            Assert.Equal(new object[] { "700" }, Cliente.Sql(kso, "SELECT COUNT(*) FROM N"));
+            // Under Mono the server was seen to leave a later connection unanswered after sessions dropped
+            // mid-call: a fresh one keeps the other tests apart.
+            servidor.Detener();
+            servidor.Iniciar();
         }
     }
 }
