@@ -13,7 +13,7 @@ namespace KSoLisdoBD
     {
         //ANTES DE LLAMAR AL METODO : Create , MANDA A LLAMAR A ESTE METODO PARA INICIALIZAR EL 
         //OBJETO COM CON LOS VALORES DEL ENDPOINT Y CONTEXTO
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string endpointConfigurationName, string contextoData);
 
         /// <summary>
         /// Returns the service's login code. InicializaServer treats 1 as failure.

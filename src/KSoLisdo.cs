@@ -40,12 +40,12 @@ namespace KSoLisdoBD
         /// <summary>
         /// Guardo Primer Parametro EndpointConfigurationName
         /// </summary>
-        private string g_valueA;
+        private string g_endpointConfigurationName;
 
         /// <summary>
         /// Guardo Segundo Parametro ContextoData
         /// </summary>
-        private string g_valueB;
+        private string g_contextoData;
 
 
         /// <summary>
@@ -593,7 +593,7 @@ namespace KSoLisdoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_endpointConfigurationName, g_contextoData);
             // This call catches connection errors itself and returns 0, so a failed reconnect
             // surfaces only on the retried call that follows.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -605,19 +605,19 @@ namespace KSoLisdoBD
 
 
         /// <summary>
-        /// valueA is the endpoint configuration name and valueB the context data, both passed to
-        /// ServiceWrapper. They are saved so InicializaServer can rebuild the channel.
+        /// The endpoint configuration name and the context data are both passed to ServiceWrapper.
+        /// They are saved so InicializaServer can rebuild the channel.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string endpointConfigurationName, string contextoData)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_endpointConfigurationName = endpointConfigurationName;
+            g_contextoData = contextoData;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IKSoLisdoWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKSoLisdoWCF>(endpointConfigurationName, contextoData).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

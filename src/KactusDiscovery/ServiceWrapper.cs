@@ -8,16 +8,16 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Opens a channel on a client endpoint of the program's configuration file. Every message of
-    /// the channel carries contextData as the header ContextoData in the contract's namespace.
+    /// the channel carries contextoData as the header ContextoData in the contract's namespace.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string endpointConfigurationName, string contextData)
+        public ServiceWrapper(string endpointConfigurationName, string contextoData)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(endpointConfigurationName);
             ServiceContractAttribute contrato =
                 (ServiceContractAttribute)Attribute.GetCustomAttribute(typeof(T), typeof(ServiceContractAttribute));
-            factory.Endpoint.Behaviors.Add(new ContextoData(contrato.Namespace, contextData));
+            factory.Endpoint.Behaviors.Add(new ContextoData(contrato.Namespace, contextoData));
             Channel = factory.CreateChannel();
         }
 
