@@ -321,10 +321,9 @@ namespace KSoLisdoBD
             try
             {
                 this.g_data_in = p_data_in;
-                object p_data_in2 = (object[])p_data_in;
                 object[] p_data_out2;
                 int result =
-                    this.com.ProgramLogin((object[])p_data_in2, out p_data_out2, out p_txtError);
+                    this.com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
                 p_data_out = p_data_out2;
                 return result;
             }
@@ -478,7 +477,6 @@ namespace KSoLisdoBD
 
         public int GenerarRMT(object pDataIN)
         {
-            object resultado;
             object[] arrParam;
 
             try
@@ -486,10 +484,7 @@ namespace KSoLisdoBD
 
                 arrParam = (object[])pDataIN;
 
-                resultado = this.com.GenerarRMT(arrParam);
-                // The service already returns an int; Convert.ToInt32 only unboxes it through
-                // object.
-                return Convert.ToInt32(resultado);
+                return this.com.GenerarRMT(arrParam);
             }
             catch (FaultException ex)
             {
